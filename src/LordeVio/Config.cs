@@ -121,7 +121,7 @@ namespace LordeVio
         {
             get
             {
-                return values.Get("logLevel", LogLevel.info);
+                return (LogLevel) values.Get<int>("logLevel", (int) LogLevel.info);
             }
             set
             {

@@ -19,6 +19,13 @@ namespace LordeVio
         CONSENT_DECLINED,
         CONSENT_GRANTED
     }
+
+    internal enum RestrictMode
+    {
+        ALLOW,
+        HOLD,
+        DENY
+    }
     public enum EventType
     {
         Achievement,
