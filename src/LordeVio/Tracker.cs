@@ -382,7 +382,7 @@ namespace LordeVio
                 }
                 foreach (string child in payloadKey.groupChildren)
                 {
-                    post.Set("data/" + child, DataDirector.GetDataPoint(this, child, out bool childReady), true, true);
+                    post.Set("data/" + child, DataDirector.GetDataPoint(this, child, out _), true, true);
                 }
             }
 
