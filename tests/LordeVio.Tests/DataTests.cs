@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading;
 using Xunit;
 
 namespace LordeVio.Tests
@@ -38,6 +39,16 @@ namespace LordeVio.Tests
 
             // read back from its string, a nested map is a map again
             Assert.Equal(1, new Post(post.Stringify()).GetNested("data").Get("inner", 0));
+
+            // another thread's changes while the payload, deltas and combined map are made
+            Thread writer = new Thread(delegate () { for (int i = 0; i < 100000; i++) { post.Set("data/key" + i % 10, i, true, true); post.RemoveKey("data/key" + (i + 5) % 10); } });
+            writer.Start();
+            while (writer.IsAlive)
+            {
+                post.GetFormattedPayload();
+                map.GetDeltas(post);
+                new DataMap().CombineWithDataMap(post);
+            }
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using Valnolor.Stubs;
@@ -17,6 +18,9 @@ namespace LordeVio.Tests
                 Config config = stand.Config();
                 config.PartnerName = "partner-x";
                 config.AppLimitAdTracking = true;
+                DataDirector.InitializeCache(false);
+                DataDirector.ResetCollection("language");
+                CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("fr-FR");
                 Tracker tracker = new Tracker(config);
 
                 ValnolorServer.Request init = stand.WaitFor("init")[0];
@@ -28,6 +32,7 @@ namespace LordeVio.Tests
                 Assert.Equal(init.DeviceId, install.DeviceId);
                 Assert.Equal("windows", (string)install.Body["data"]["platform"]);
                 Assert.Equal("partner-x", (string)install.Body["data"]["partner_name"]);
+                Assert.Equal("fr", (string)install.Body["data"]["language"]);
                 Assert.True((bool)install.Body["data"]["app_limit_tracking"]);
                 Assert.Null(install.Body["data"]["valnolor_app_id"]);
                 Assert.Equal("LordeVioTests/1.0", install.UserAgent);
@@ -38,6 +43,7 @@ namespace LordeVio.Tests
                 Assert.Equal(install.DeviceId, stand.WaitFor("init", 2)[1].DeviceId);
                 Thread.Sleep(500);
                 Assert.Single(stand.Server.Received("initial"));
+                CultureInfo.DefaultThreadCurrentUICulture = null;
             }
         }
 
@@ -50,6 +56,11 @@ namespace LordeVio.Tests
                 EventParameters purchase = new EventParameters(EventType.AddToCart);
                 purchase.SetPrice(2.5);
                 purchase.SetCurrency("EUR");
+                Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+                TimeZoneInfo.ClearCachedData();
+                purchase.SetDate(new DateTime(2026, 6, 1, 12, 0, 0, DateTimeKind.Local));
+                Environment.SetEnvironmentVariable("TZ", null);
+                TimeZoneInfo.ClearCachedData();
                 tracker.SendEvent(purchase);
                 EventParameters custom = new EventParameters(EventType.Custom);
                 custom.SetCustomEventName("Opened");
@@ -59,6 +70,7 @@ namespace LordeVio.Tests
                 Assert.Equal("Add to Cart", (string)events[0].Body["data"]["event_name"]);
                 Assert.Equal(2.5, (double)events[0].Body["data"]["event_data"]["price"]);
                 Assert.Equal("EUR", (string)events[0].Body["data"]["event_data"]["currency"]);
+                Assert.Equal("2026-06-01T03:00:00Z", (string)events[0].Body["data"]["event_data"]["date"]);
                 Assert.Equal("Opened", (string)events[1].Body["data"]["event_name"]);
                 Assert.Equal(new[] { "init", "initial", "event", "event" }, Array.ConvertAll(stand.Server.Received(), request => request.Action));
             }

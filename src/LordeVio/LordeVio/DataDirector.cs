@@ -472,7 +472,7 @@ namespace LordeVio
 			object language = null;
 			
 			// it seems like this is the same format as other SDKs for devices with US and English selected, not sure about languages configured separately
-			language = System.Globalization.CultureInfo.GetCultureInfo("en-US").TwoLetterISOLanguageName;
+			language = System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
 			
 			SetCacheValue("language", language);
 		}

@@ -30,34 +30,38 @@ namespace LordeVio
 			DataMap deltaValues = new DataMap();
 
 			// compare each value in the tracker, if its missing or different from previous, or not an empty string (map this), check it into profile (and kill empty) so the profile has them for the future
-			foreach(KeyValuePair<string, object> item in otherDataMap.GetDictionary())
+			lock(lockData)
+			lock(otherDataMap.lockData)
 			{
-				bool isDifferent = true;
-
-				foreach(KeyValuePair<string, object> profileItem in this.GetDictionary())
+				foreach(KeyValuePair<string, object> item in otherDataMap.GetDictionary())
 				{
-					// possible null, but C# discourages checking for null with object != NULL
-					Type typeItem = item.GetType();
+					bool isDifferent = true;
 
-					if(item.Key == profileItem.Key)
+					foreach(KeyValuePair<string, object> profileItem in this.GetDictionary())
 					{
-						if(profileItem.GetType() == typeItem)
+						// possible null, but C# discourages checking for null with object != NULL
+						Type typeItem = item.GetType();
+
+						if(item.Key == profileItem.Key)
 						{
-							// since object == expected object, the params must == expected params
-							if(profileItem.Value.Equals(item.Value))
+							if(profileItem.GetType() == typeItem)
 							{
-								isDifferent = false;
-								break;
+								// since object == expected object, the params must == expected params
+								if(profileItem.Value.Equals(item.Value))
+								{
+									isDifferent = false;
+									break;
+								}
 							}
 						}
 					}
-				}
 
-				// sets a key only if its missing, empty or different
-				if(isDifferent)
-				{
-					Tracker.Log("DataMap delta found: " + item.Key + "=" + item.Value, LogLevel.debug, true, "");
-					deltaValues.Set(item.Key, item.Value, true, true);
+					// sets a key only if its missing, empty or different
+					if(isDifferent)
+					{
+						Tracker.Log("DataMap delta found: " + item.Key + "=" + item.Value, LogLevel.debug, true, "");
+						deltaValues.Set(item.Key, item.Value, true, true);
+					}
 				}
 			}
 
@@ -66,9 +70,12 @@ namespace LordeVio
 
 		public void CombineWithDataMap(DataMap otherDataMap)
 		{
-			foreach(KeyValuePair<string, object> item in otherDataMap.GetDictionary())
+			lock(otherDataMap.lockData)
 			{
-				Set(item.Key, item.Value, true, true);
+				foreach(KeyValuePair<string, object> item in otherDataMap.GetDictionary())
+				{
+					Set(item.Key, item.Value, true, true);
+				}
 			}
 		}
 
@@ -246,30 +253,33 @@ namespace LordeVio
 
 			Dictionary<String, Object> outDictionary = new Dictionary<String, Object>();
 
-			foreach(KeyValuePair<string, object> pair in this.data)
+			lock(lockData)
 			{
-				// process data object into an object for All Data Payload
-				if(((String)pair.Key) == "data" && pair.Value.GetType().Equals(typeof(Dictionary<String, Object>)))
+				foreach(KeyValuePair<string, object> pair in this.data)
 				{
-					foreach(KeyValuePair<string, object> pairChild in (Dictionary<String, Object>)pair.Value)
+					// process data object into an object for All Data Payload
+					if(((String)pair.Key) == "data" && pair.Value.GetType().Equals(typeof(Dictionary<String, Object>)))
 					{
-						outDictionary.Add((String)pairChild.Key, pairChild.Value);
+						foreach(KeyValuePair<string, object> pairChild in (Dictionary<String, Object>)pair.Value)
+						{
+							outDictionary.Add((String)pairChild.Key, pairChild.Value);
+						}
+
+						continue;
 					}
 
-					continue;
-				}
-
-				String key = (String)pair.Key;
-				if(key.StartsWith("data/"))
-				{
-					outDictionary.Add(key.Replace("data/", ""), pair.Value);
-				}
-				else
-				{
-					// skip if protected when adding general values
-					if(key.Substring(0, 1) != "_")
+					String key = (String)pair.Key;
+					if(key.StartsWith("data/"))
 					{
-						combinedReportData.Add((String)pair.Key, pair.Value);
+						outDictionary.Add(key.Replace("data/", ""), pair.Value);
+					}
+					else
+					{
+						// skip if protected when adding general values
+						if(key.Substring(0, 1) != "_")
+						{
+							combinedReportData.Add((String)pair.Key, pair.Value);
+						}
 					}
 				}
 			}

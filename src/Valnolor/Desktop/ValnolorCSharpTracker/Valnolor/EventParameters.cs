@@ -153,17 +153,17 @@ namespace LordeVio
 
         public void SetDate(DateTime value)
         {
-            this.eventData.Set("date", value.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'Z'"), true, true);
+            this.eventData.Set("date", value.ToUniversalTime().ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'Z'"), true, true);
         }
 
         public void SetEndDate(DateTime value)
         {
-            this.eventData.Set("end_date", value.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'Z'"), true, true);
+            this.eventData.Set("end_date", value.ToUniversalTime().ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'Z'"), true, true);
         }
 
         public void SetStartDate(DateTime value)
         {
-            this.eventData.Set("start_date", value.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'Z'"), true, true);
+            this.eventData.Set("start_date", value.ToUniversalTime().ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'Z'"), true, true);
         }
 
         public void SetDescription(string value)
