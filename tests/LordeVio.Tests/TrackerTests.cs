@@ -56,10 +56,11 @@ namespace LordeVio.Tests
                 EventParameters purchase = new EventParameters(EventType.AddToCart);
                 purchase.SetPrice(2.5);
                 purchase.SetCurrency("EUR");
+                string zone = Environment.GetEnvironmentVariable("TZ");
                 Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
                 TimeZoneInfo.ClearCachedData();
                 purchase.SetDate(new DateTime(2026, 6, 1, 12, 0, 0, DateTimeKind.Local));
-                Environment.SetEnvironmentVariable("TZ", null);
+                Environment.SetEnvironmentVariable("TZ", zone);
                 TimeZoneInfo.ClearCachedData();
                 tracker.SendEvent(purchase);
                 EventParameters custom = new EventParameters(EventType.Custom);
