@@ -78,10 +78,10 @@ namespace LordeVio
 				if(staleness == -1 && lastRefresh > 0)
 					return GetCacheValue(key);
 
-				double nextUnixTime = Util.UnixTime - lastRefresh;
+				double sinceLastRefresh = Util.UnixTime - lastRefresh;
 						
 				//refresh if required
-				if(nextUnixTime >= staleness)
+				if(sinceLastRefresh >= staleness)
 				{
 					//kick async collection if defined in settings
 					try
@@ -496,7 +496,7 @@ namespace LordeVio
 			SetCacheValue("timezone", timezone);
 		}
 
-		public static string getOS()
+		public static string GetOS()
 		{
 			string os = Util.HKLMGetString("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion", "ProductName");
 			if(os.Length <= 0)
@@ -512,7 +512,7 @@ namespace LordeVio
 			string os = "Windows (unknown version)";
 			
 			//http://stackoverflow.com/questions/4398315/getting-operating-system-version
-			os = getOS();
+			os = GetOS();
 			
 			SetCacheValue("os_version", os);
 		}
@@ -574,7 +574,7 @@ namespace LordeVio
 				return;
 			}
 
-			string os = DataDirector.getOS().ToLower();
+			string os = DataDirector.GetOS().ToLower();
 
 			if(os.Contains("10"))
 			{

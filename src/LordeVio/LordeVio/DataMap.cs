@@ -178,9 +178,9 @@ namespace LordeVio
 			}
 		}
 		
-		public DataMap GetNested(String smartDictonarykey)
+		public DataMap GetNested(String key)
 		{
-			return new DataMap(Util.Json.DictionaryToString(this.Get<Dictionary<String, Object>>(smartDictonarykey, new Dictionary<String, Object>())));
+			return new DataMap(Util.Json.DictionaryToString(this.Get<Dictionary<String, Object>>(key, new Dictionary<String, Object>())));
 		}
 
 		public bool IsEmpty()

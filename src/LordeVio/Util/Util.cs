@@ -129,7 +129,7 @@ namespace LordeVio
             return current;
         }
 
-        public static UInt64 AddDate(String data) {
+        public static UInt64 Checksum(String data) {
             UInt64 sum = 0;
             foreach (Byte value in System.Text.Encoding.UTF8.GetBytes(data)) {
                 sum += value;
