@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using JsonFx.Json;
-using LordeVio;
 
 namespace LordeVio
 {
@@ -248,7 +247,7 @@ namespace LordeVio
 
                 if (actionName == "consentGranted" || actionName == "consentDeclined")
                 {
-                    bool hasBeenGranted = actionName == "consentGranted" ? true : false;
+                    bool hasBeenGranted = actionName == "consentGranted";
                     Tracker.Log("User consent granted: " + hasBeenGranted, LogLevel.debug);
                     Granted(hasBeenGranted);
                 }

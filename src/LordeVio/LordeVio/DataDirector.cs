@@ -160,7 +160,7 @@ namespace LordeVio
 			object outValue;
 			if(cache != null && cache.ContainsKey(key) && cache[key].values.GetDictionary().TryGetValue("value", out outValue))
 			{
-				return (object)outValue;
+				return outValue;
 			}
 
 			return null;

@@ -258,17 +258,17 @@ namespace LordeVio
 				foreach(KeyValuePair<string, object> pair in this.data)
 				{
 					// process data object into an object for All Data Payload
-					if(((String)pair.Key) == "data" && pair.Value.GetType().Equals(typeof(Dictionary<String, Object>)))
+					if(pair.Key == "data" && pair.Value.GetType().Equals(typeof(Dictionary<String, Object>)))
 					{
 						foreach(KeyValuePair<string, object> pairChild in (Dictionary<String, Object>)pair.Value)
 						{
-							outDictionary.Add((String)pairChild.Key, pairChild.Value);
+							outDictionary.Add(pairChild.Key, pairChild.Value);
 						}
 
 						continue;
 					}
 
-					String key = (String)pair.Key;
+					String key = pair.Key;
 					if(key.StartsWith("data/"))
 					{
 						outDictionary.Add(key.Replace("data/", ""), pair.Value);
@@ -278,7 +278,7 @@ namespace LordeVio
 						// skip if protected when adding general values
 						if(key.Substring(0, 1) != "_")
 						{
-							combinedReportData.Add((String)pair.Key, pair.Value);
+							combinedReportData.Add(pair.Key, pair.Value);
 						}
 					}
 				}

@@ -88,7 +88,7 @@ namespace LordeVio
         {
             public static String DictionaryToString(Dictionary<String, Object> sourceDictionary) {
                 try {
-                    return(JsonWriter.Serialize((Object)sourceDictionary));
+                    return(JsonWriter.Serialize(sourceDictionary));
                 }
                 catch (Exception ex) {
                     Tracker.Log("Failed to serialize dictionary: " + ex.Message, LogLevel.debug, true, "");
