@@ -39,8 +39,7 @@ namespace LordeVio
                 ConsentUpdatedEvent += providedConsentListener;
             }
 
-            ConsentStatus myConsentStatus = GetStatus();
-            Tracker.Log("Consent status: " + myConsentStatus, LogLevel.debug);
+            Tracker.Log("Consent status: " + GetStatus(), LogLevel.debug);
             UpdateTrackerRestrictions();
         }
 
@@ -226,8 +225,7 @@ namespace LordeVio
                 if (savedConsent.Length > 0)
                 {
                     DataMap savedConsentMap = new DataMap(savedConsent).GetNested("Consent");
-                    string stringVersion = savedConsentMap.Stringify();
-                    ImportFromString(stringVersion);
+                    ImportFromString(savedConsentMap.Stringify());
                 }
             }
             catch (Exception e)

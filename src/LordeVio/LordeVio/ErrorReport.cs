@@ -166,8 +166,7 @@ namespace LordeVio
 				// structure is {errors=>[...,...]}
 				if(errorList.Length == 0)
 				{
-					object[] safetyList = logMap.Get<string[]>("errors", new string[0]);
-					errorList = safetyList;
+					errorList = logMap.Get<string[]>("errors", new string[0]);
 				}
 			}
 
