@@ -25,6 +25,7 @@ namespace LordeVio.Tests
 
                 ValnolorServer.Request init = stand.WaitFor("init")[0];
                 ValnolorServer.Request install = stand.WaitFor("initial")[0];
+                CultureInfo.DefaultThreadCurrentUICulture = null;
                 Assert.Equal("/init", init.Path);
                 Assert.Null(init.Body["data"]);
                 Assert.Equal("test-app", (string)install.Body["valnolor_app_id"]);
@@ -43,7 +44,6 @@ namespace LordeVio.Tests
                 Assert.Equal(install.DeviceId, stand.WaitFor("init", 2)[1].DeviceId);
                 Thread.Sleep(500);
                 Assert.Single(stand.Server.Received("initial"));
-                CultureInfo.DefaultThreadCurrentUICulture = null;
             }
         }
 
